@@ -30,8 +30,9 @@ namespace DatabaseUtility
             {
                 m_dbFilePath = strDBFilePath;
                 // Path is wrapped in single quotes within the connection string, and foreign key
-                // enforcement is switched on for every connection.
-                string connectString = String.Format("Data Source='{0}'; Password=;foreign_keys = true;Encrypt = FALSE;",strDBFilePath);
+                // enforcement is switched on for every connection; no password is set, since the
+                // provider refuses one on a build without encryption.
+                string connectString = String.Format("Data Source='{0}';foreign_keys = true;Encrypt = FALSE;",strDBFilePath);
                
                 m_DBConnection = new SQLiteConnection(connectString);
             }

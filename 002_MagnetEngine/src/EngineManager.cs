@@ -58,14 +58,19 @@ namespace MagnetEngine
         {
             m_engineList = new List<WorkEngineDes>();
 
-            // IDs are the keys that CreateEngine uses; Nms8Engine is not listed, so it cannot be
-            // created by ID.
+            // IDs are the keys that CreateEngine uses.
             m_engineList.Add(new WorkEngineDes("1号引擎", 1, typeof(CilibaEngine)));
             m_engineList.Add(new WorkEngineDes("2号引擎", 2, typeof(CiliTvEngine)));
             m_engineList.Add(new WorkEngineDes("3号引擎", 3, typeof(CiliSouEngine)));
             m_engineList.Add(new WorkEngineDes("4号引擎", 4, typeof(ZhongziSouEngine)));
             m_engineList.Add(new WorkEngineDes("5号引擎", 5, typeof(BtCherryEngine)));
             m_engineList.Add(new WorkEngineDes("6号引擎", 6, typeof(DiaosiSou)));
+            m_engineList.Add(new WorkEngineDes("7号引擎", 7, typeof(BreadSearchEngine)));
+            m_engineList.Add(new WorkEngineDes("8号引擎", 8, typeof(BtBookEngine)));
+            m_engineList.Add(new WorkEngineDes("9号引擎", 9, typeof(BtSpreadEngine)));
+            m_engineList.Add(new WorkEngineDes("10号引擎", 10, typeof(Nms8Engine)));
+            m_engineList.Add(new WorkEngineDes("11号引擎", 11, typeof(ShousibaocaiEngine)));
+            m_engineList.Add(new WorkEngineDes("12号引擎", 12, typeof(TorrentBaEngine)));
         }
 
         /// <summary>

@@ -863,7 +863,7 @@ namespace MagnetSearch
                 }
 
                 var updateProxyPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateProxy.exe");
-                Process.Start(updateProxyPath, string.Format(" {0} {1} {2}", curProc.Id, "http://203.0.113.10:8080/", updateUrl));
+                Process.Start(updateProxyPath, updateUrl);
             }
         }
 
@@ -968,7 +968,7 @@ namespace MagnetSearch
                 }
 
                 var updateProxyPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateProxy.exe");
-                Process.Start(updateProxyPath, string.Format(" {0} {1} {2}", curProc.Id, "http://203.0.113.10:8080/", uw.UpdateUrl));
+                Process.Start(updateProxyPath, uw.UpdateUrl);
             }
         }
 
@@ -1168,7 +1168,7 @@ namespace MagnetSearch
                 {
                     this.chkFileSize.IsChecked = false;
                     LocalMsgBox("请输入文件大小上限");
-                    this.tbFromSize.Focus();
+                    this.tbToSize.Focus();
                     return;
                 }
 

@@ -152,7 +152,7 @@ namespace MagnetSearch
                     task.HtmlList = resultList;
                     task.TaskStep = nextStep;
                     analyzeRes = m_analyzeEngine.DoAnalyze(task);
-                    if (analyzeRes.ResultType == AnalyzeResultType.AnalyzeFailed)
+                    if (analyzeRes.ResultType == AnalyzeResultType.Failed)
                     {
                         failedAnalyzeCount++;
                         if (failedAnalyzeCount > 3)
@@ -162,7 +162,7 @@ namespace MagnetSearch
                         } 
                         break;
                     }
-                    else if (analyzeRes.ResultType == AnalyzeResultType.TaskNext)
+                    else if (analyzeRes.ResultType == AnalyzeResultType.Succeed)
                     {
                         List<string> taskUrlList = new List<string>();
                         foreach (ResultItem item in analyzeRes.ResultList)
@@ -199,7 +199,7 @@ namespace MagnetSearch
                         nextStep += 1;
                         continue;
                     }
-                    else if (analyzeRes.ResultType == AnalyzeResultType.TaskFinished)
+                    else if (analyzeRes.ResultType == AnalyzeResultType.Finished)
                     {
                         bPageFinished = true;
                         break;
