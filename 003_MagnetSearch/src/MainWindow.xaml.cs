@@ -924,6 +924,11 @@ namespace MagnetSearch
 
         private void dgResults_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            //双击查看选中的记录
+            if (this.dgResults.SelectedItems != null && this.dgResults.SelectedItems.Count > 0)
+            {
+                btnView_Click(null, null);
+            }
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)

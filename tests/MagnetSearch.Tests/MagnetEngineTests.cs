@@ -26,6 +26,17 @@ namespace MagnetSearch.Tests
                 + "</a></div><div class=\"item-bar\"><span>创建时间：<b>2016-01-02</b></span><span>大小：<b>" + size + "</b></span></div></div>\n";
         }
 
+        static void AssertItem(ResultItem item, string hash, string name, string format, string date, string sizeDes, long size, string count)
+        {
+            Assert.Equal("magnet:?xt=urn:btih:" + hash, item.ResultContent);
+            Assert.Equal(name, item.ResultName);
+            Assert.Equal(format, item.ResultFormat);
+            Assert.Equal(date, item.ResultDate);
+            Assert.Equal(sizeDes, item.ResultSizeDes);
+            Assert.Equal(size, item.ResultSize);
+            Assert.Equal(count, item.ResultCount);
+        }
+
         [Theory]
         [InlineData(1, "Ciliba", false)]
         [InlineData(2, "CiliTv", false)]
@@ -48,22 +59,8 @@ namespace MagnetSearch.Tests
             Assert.Equal(AnalyzeResultType.Finished, result.ResultType);
             Assert.Equal(1, result.FinishedStep);
             Assert.Equal(2, result.ResultList.Count);
-            ResultItem a = result.ResultList[0];
-            ResultItem b = result.ResultList[1];
-            Assert.Equal("magnet:?xt=urn:btih:" + HASH_A, a.ResultContent);
-            Assert.Equal("Movie.Name", a.ResultName);
-            Assert.Equal("mkv", a.ResultFormat);
-            Assert.Equal("2016-01-02", a.ResultDate);
-            Assert.Equal("1.5 GB", a.ResultSizeDes);
-            Assert.Equal(1610612736L, a.ResultSize);
-            Assert.Equal(readsFileCount ? "3" : "", a.ResultCount);
-            Assert.Equal("magnet:?xt=urn:btih:" + HASH_B, b.ResultContent);
-            Assert.Equal("Other File", b.ResultName);
-            Assert.Equal("avi", b.ResultFormat);
-            Assert.Equal("2016-03-04", b.ResultDate);
-            Assert.Equal("700 MB", b.ResultSizeDes);
-            Assert.Equal(734003200L, b.ResultSize);
-            Assert.Equal(readsFileCount ? "1" : "", b.ResultCount);
+            AssertItem(result.ResultList[0], HASH_A, "Movie.Name", "mkv", "2016-01-02", "1.5 GB", 1610612736L, readsFileCount ? "3" : "");
+            AssertItem(result.ResultList[1], HASH_B, "Other File", "avi", "2016-03-04", "700 MB", 734003200L, readsFileCount ? "1" : "");
             Assert.All(result.ResultList, item => Assert.Equal(engineID, item.EngineTypeID));
 
             string url = EngineManager.Instance.CreateEngine(engineID).GetSearchUrl("keyword", 37).UrlString;
