@@ -231,9 +231,8 @@ namespace DatabaseUtility
             if (!(sdr[strFieldName] is System.DBNull))
             {
                 object o = sdr[strFieldName];
-                // Going through text means an integer-valued decimal such as 3.0 read as "3.0"
-                // fails to parse, while numeric strings like "42" succeed.
-                iValue = Convert.ToInt32(Convert.ToString(sdr[strFieldName]));
+                // Convert.ToInt32 takes the value as is, so both 3.0 and the text "42" convert.
+                iValue = Convert.ToInt32(sdr[strFieldName]);
             }
 
 
@@ -246,7 +245,7 @@ namespace DatabaseUtility
 
             if (!(sdr[strFieldName] is System.DBNull))
             {
-                iValue = Convert.ToInt32(Convert.ToString(sdr[strFieldName]));
+                iValue = Convert.ToInt32(sdr[strFieldName]);
             }
 
 
@@ -264,7 +263,7 @@ namespace DatabaseUtility
 
             if (!(sdr[iIndex] is System.DBNull))
             {
-                iValue = Convert.ToInt32(Convert.ToString(sdr[iIndex]));
+                iValue = Convert.ToInt32(sdr[iIndex]);
             }
 
 
@@ -277,7 +276,7 @@ namespace DatabaseUtility
 
             if (!(sdr[iIndex] is System.DBNull))
             {
-                iValue = Convert.ToInt32(Convert.ToString(sdr[iIndex]));
+                iValue = Convert.ToInt32(sdr[iIndex]);
             }
 
 

@@ -103,8 +103,8 @@ namespace DatabaseUtility
             try
             {
                 Open();
-                // Each call replaces m_command without disposing the previous one; only Close
-                // disposes the last.
+                // The previous command is disposed before it is replaced; Close disposes the last.
+                if (null != m_command) m_command.Dispose();
                 m_command = new SQLiteCommand(sqlstr, m_DBConnection);
 
                
@@ -132,6 +132,7 @@ namespace DatabaseUtility
             {
                 Open();
 
+                if (null != m_command) m_command.Dispose();
                 m_command = new SQLiteCommand(sqlstr, m_DBConnection);
 
                 rtn = m_command.ExecuteScalar();
@@ -155,6 +156,7 @@ namespace DatabaseUtility
             try
             {
                 Open();
+                if (null != m_command) m_command.Dispose();
                 m_command = new SQLiteCommand(sqlstr, m_DBConnection);
 
                 m_command.ExecuteNonQuery();
@@ -192,9 +194,11 @@ namespace DatabaseUtility
             {
                 Open();
 
-                SQLiteDataAdapter odda = new SQLiteDataAdapter(sqlstr, m_DBConnection);
-                // Results land in a table named "Obj"; ReturnDataTable reads Tables[0].
-                odda.Fill(ds, "Obj");
+                using (SQLiteDataAdapter odda = new SQLiteDataAdapter(sqlstr, m_DBConnection))
+                {
+                    // Results land in a table named "Obj"; ReturnDataTable reads Tables[0].
+                    odda.Fill(ds, "Obj");
+                }
 
             }
             catch (Exception ex)
@@ -229,6 +233,7 @@ namespace DatabaseUtility
             {
                 Open();
 
+                if (null != m_command) m_command.Dispose();
                 m_command = new SQLiteCommand(sqlstr, m_DBConnection);
 
                 // The reader is returned open; the caller must close it before other commands run
@@ -253,6 +258,7 @@ namespace DatabaseUtility
             bool rtn = false;
             //这里使用同一个连接对象，如果在外层再次调用了Open方法的话，请去掉
             Open();
+            if (null != m_command) m_command.Dispose();
             m_command = new SQLiteCommand();
             m_command.Connection = m_DBConnection;
 
@@ -302,6 +308,7 @@ namespace DatabaseUtility
         {
             Open();
 
+            if (null != m_command) m_command.Dispose();
             m_command = new SQLiteCommand();
             m_command.Connection = m_DBConnection;
 

@@ -28,9 +28,8 @@ namespace MagnetEngine
             int index = resultName.LastIndexOf("script>");
             if (index != -1)
             {
-                // Math.Min stops Substring going past the end, but when the tag ends the string
-                // the last character is kept.
-                resultName = resultName.Substring(Math.Min(index + "script>".Length, resultName.Length-1));
+                // When the tag ends the string the name is empty.
+                resultName = resultName.Substring(index + "script>".Length);
             }
 
             return resultName;

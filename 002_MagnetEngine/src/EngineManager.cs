@@ -29,7 +29,7 @@ namespace MagnetEngine
 
         /// <summary>
         /// Lazy singleton without locking: two threads calling first at the same time can each
-        /// build a manager.
+        /// build a manager, but it is published only after InitManager has filled it.
         /// </summary>
         public static EngineManager Instance
         {
@@ -37,8 +37,9 @@ namespace MagnetEngine
             {
                 if (s_engineManager == null)
                 {
-                    s_engineManager = new EngineManager();
-                    s_engineManager.InitManager();
+                    EngineManager manager = new EngineManager();
+                    manager.InitManager();
+                    s_engineManager = manager;
                 }
                 return EngineManager.s_engineManager; 
             }

@@ -150,7 +150,7 @@ namespace MagnetEngine
                 return 0;
             }
             
-            double num = Convert.ToDouble(matNum.Value);
+            double num = Convert.ToDouble(matNum.Value, System.Globalization.CultureInfo.InvariantCulture);
             // Replace removes every copy of the number text, not only the first.
             string unit = strSize.Replace(matNum.Value, "");
             unit = unit.ToUpper();

@@ -60,9 +60,8 @@ namespace MagnetEngine
             int index=resultName.LastIndexOf("</script>");
             if( index != -1)
             {
-                // Math.Min guards Substring when the tag ends the string; in that case one
-                // character is kept.
-                resultName = resultName.Substring(Math.Min(index+"</script>".Length,resultName.Length -1));
+                // When the tag ends the string the name is empty.
+                resultName = resultName.Substring(index+"</script>".Length);
             }
            
             string name = resultName.Replace("<span class=\"highlight\">", "");

@@ -127,7 +127,7 @@ namespace MagnetSearch
                 }
                 
             }
-            catch (System.Net.WebException)
+            catch (Exception)
             {
                 
             }

@@ -58,6 +58,7 @@ namespace MagnetSearch
 
         public void Init()
         {
+            m_waitEvent = new ManualResetEvent(false);    //非跳跃式（Nonterminating）、初始状态设置为 false
             try
             {
                 m_task = new List<ResultItemViewModel>();
@@ -93,7 +94,7 @@ namespace MagnetSearch
             }
 
             //启动工作线程
-            m_waitEvent = new ManualResetEvent(false);    //非跳跃式（Nonterminating）、初始状态设置为 false
+            m_isRunning = true;
             m_workThread = new Thread(WorkProc);
             m_workThread.IsBackground = true;
             m_workThread.Start(Dispatcher.CurrentDispatcher);
@@ -102,8 +103,6 @@ namespace MagnetSearch
         private void WorkProc(object param)
         {
             Dispatcher visualThread = param as Dispatcher;      //用于事件中 Invoke 使 UI 线程更新
-
-            m_isRunning = true;
 
             while (m_isRunning)
             {

@@ -276,7 +276,10 @@ namespace MagnetSearch
             //主窗口显示下载结果，子窗口分析完之后，会把结果交给主窗口
             AddResultList(analyzeResult.ResultList);
             //滚动到最新一条结果
-            this.dgResults.ScrollIntoView(m_resultList[m_resultList.Count - 1]);
+            if (m_resultList.Count > 0)
+            {
+                this.dgResults.ScrollIntoView(m_resultList[m_resultList.Count - 1]);
+            }
         }
 
         private void AddResultList(List<MagnetEngine.ResultItem> resultItemList)
@@ -629,14 +632,21 @@ namespace MagnetSearch
             if (sfd.ShowDialog() == true)
             {
                 //读出硬盘数据，反序列化成检索模型数据列表，添加进界面
-                var content = File.ReadAllBytes(sfd.FileName);
-                MemoryStream mStream = new MemoryStream(content);
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Binder = new ResultFileBinder();
-                var resList = (List<MagnetEngine.ResultItem>)formatter.Deserialize(mStream);
-                mStream.Close();
+                try
+                {
+                    var content = File.ReadAllBytes(sfd.FileName);
+                    MemoryStream mStream = new MemoryStream(content);
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new ResultFileBinder();
+                    var resList = (List<MagnetEngine.ResultItem>)formatter.Deserialize(mStream);
+                    mStream.Close();
 
-                AddResultList(resList);
+                    AddResultList(resList);
+                }
+                catch (Exception)
+                {
+                    LocalMsgBox("读取文件失败！");
+                }
             }
         }
 
@@ -789,10 +799,16 @@ namespace MagnetSearch
             m_timer.Tick += new EventHandler(m_timer_Tick);
             m_timer.Start();
 
-            new Thread(CheckUpdateProc) { IsBackground = false }.Start(Dispatcher.CurrentDispatcher);
+            new Thread(CheckUpdateProc) { IsBackground = true }.Start(Dispatcher.CurrentDispatcher);
 
             m_localDBMgr.Init();
-            UpdateLocalResCntToUI(m_localDBMgr.GetResourceCount());
+            try
+            {
+                UpdateLocalResCntToUI(m_localDBMgr.GetResourceCount());
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private void CheckUpdateProc(object param)
@@ -1146,7 +1162,7 @@ namespace MagnetSearch
             }
             else
             {
-                ClearFilter();
+                DoFilter();
             }
         }
 
@@ -1191,7 +1207,7 @@ namespace MagnetSearch
             }
             else
             {
-                ClearFilter();
+                DoFilter();
             }
         }
 

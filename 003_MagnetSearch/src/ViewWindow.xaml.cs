@@ -38,7 +38,13 @@ namespace MagnetSearch
 
         private void btnCopyExit_Click(object sender, RoutedEventArgs e)
         {
-            Clipboard.SetText(tbMagnet.Text);
+            try
+            {
+                Clipboard.SetText(tbMagnet.Text);
+            }
+            catch
+            {
+            }
             Hide();
         }
 

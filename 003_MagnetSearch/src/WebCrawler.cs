@@ -59,6 +59,8 @@ namespace MagnetSearch
             }
             
             m_waitEvent = new ManualResetEvent(false);
+            m_bRunning = true;
+            m_supperDownloader = new SupperDownloader();
 
             m_workThread = new Thread(WorkProc);
             m_workThread.IsBackground = true;
@@ -92,13 +94,10 @@ namespace MagnetSearch
         {
             Dispatcher dispatcher = param as Dispatcher;
 
-            m_bRunning = true;
             bool bRetry = false;
 
             int failedSrchCount = 0;
             int failedAnalyzeCount = 0;
-
-            m_supperDownloader = new SupperDownloader();
 
             Action<string> errorInvoke = (string err) =>
             {
@@ -189,7 +188,12 @@ namespace MagnetSearch
                             tryCount--;
                         } while (tryCount > 0);
 
-                        if (resultList == null)
+                        if (bAnanlyzeFailed) //user cancelled
+                        {
+                            break;
+                        }
+
+                        if (resultList.Count == 0)
                         {
                             dispatcher.BeginInvoke(errorInvoke, "网络故障或二级引擎失效");
                             bAnanlyzeFailed = true;
@@ -201,6 +205,7 @@ namespace MagnetSearch
                     }
                     else if (analyzeRes.ResultType == AnalyzeResultType.Finished)
                     {
+                        failedAnalyzeCount = 0;
                         bPageFinished = true;
                         break;
                     }
