@@ -102,28 +102,28 @@ namespace MagnetSearch
         private void BeginDownload(object param)
         {
             string strUrl = (string)param;
-            byte[] strRes = null;
+            byte[] dataRes = null;
             try
             {
-                strRes = m_webClient.DownloadData(new Uri(strUrl));
-                if (strRes == null)
+                dataRes = m_webClient.DownloadData(new Uri(strUrl));
+                if (dataRes == null)
                 {
                     m_waitForCompleteEvent.Set();
                     return;
                 }
                 else
                 {
-                    string moduleRes = m_webClient.ResponseHeaders["Content-Encoding"];
-                    if (moduleRes != null)
+                    string contentEncoding = m_webClient.ResponseHeaders["Content-Encoding"];
+                    if (contentEncoding != null)
                     {
-                        moduleRes = moduleRes.ToLower();
-                        if (moduleRes.Contains("gzip"))
+                        contentEncoding = contentEncoding.ToLower();
+                        if (contentEncoding.Contains("gzip"))
                         {
-                            strRes = UnzipToGZIPBytes(strRes);
+                            dataRes = UnzipToGZIPBytes(dataRes);
                         }
                     }
 
-                    m_strResult = m_webClient.Encoding.GetString(strRes);
+                    m_strResult = m_webClient.Encoding.GetString(dataRes);
                 }
                 
             }

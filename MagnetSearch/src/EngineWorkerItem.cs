@@ -46,7 +46,7 @@ namespace MagnetSearch
 
         public AnalyzeEngineBase WorkEngine { get; set; }
 
-        public string WokerItemGUID { get; set; }
+        public string WorkerItemGUID { get; set; }
 
         public SolidColorBrush StatusColor
         {
@@ -310,7 +310,7 @@ namespace MagnetSearch
 
             if (OnDeleteEvent != null)
             {
-                OnDeleteEvent(WokerItemGUID);
+                OnDeleteEvent(WorkerItemGUID);
             }
         }
 

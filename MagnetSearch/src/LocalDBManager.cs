@@ -13,7 +13,7 @@ namespace MagnetSearch
     {
         private const string DB_VERSION = "1.3";
 
-        IDBOperate m_dbOPerate;
+        IDBOperate m_dbOperate;
         ManualResetEvent m_waitEvent;
         Thread m_workThread;
         bool m_isRunning;
@@ -23,7 +23,7 @@ namespace MagnetSearch
 
         public LocalDBManager()
         {
-            m_dbOPerate = new DBSqlLiteOperate();
+            m_dbOperate = new DBSqlLiteOperate();
         }
 
         /// <summary>
@@ -67,17 +67,17 @@ namespace MagnetSearch
                 string dir = AppDomain.CurrentDomain.BaseDirectory;
                 string dbName = "storage.db";
                 string fileName = Path.Combine(dir, dbName);
-                m_dbOPerate.InitialDBConnection(fileName);
+                m_dbOperate.InitialDBConnection(fileName);
                 if (!File.Exists(fileName)) //数据库文件不存在
                 {
                     //创建数据库文件与相关的表
-                    m_dbOPerate.CreateDatabase();
-                    m_dbOPerate.Open();
+                    m_dbOperate.CreateDatabase();
+                    m_dbOperate.Open();
                     CreateTables();
                 }
                 else            //对比数据库版本，版本不同则重建表
                 {
-                    m_dbOPerate.Open();
+                    m_dbOperate.Open();
                     string dbVersion = GetDBVersion();
                     
                     if (string.Compare(dbVersion, DB_VERSION) != 0)
@@ -149,7 +149,7 @@ namespace MagnetSearch
             List<string> sqls = new List<string>();
             sqls.Add(sql_TableVer);
             sqls.Add(sql_TableRes);
-            m_dbOPerate.ExecuteSqlTran(sqls);
+            m_dbOperate.ExecuteSqlTran(sqls);
         }
 
         private void CreateTables()
@@ -178,7 +178,7 @@ namespace MagnetSearch
             sqls.Add(sql_TableVer);
             sqls.Add(sql_TableRes);
             sqls.Add(sql_Version);
-            m_dbOPerate.ExecuteSqlTran(sqls);           //在事务中进行
+            m_dbOperate.ExecuteSqlTran(sqls);           //在事务中进行
         }
 
         public List<ResultItemViewModel> SearchFromDB(string keyword)
@@ -189,7 +189,7 @@ namespace MagnetSearch
             try
             {
                 string sqlStr = string.Format("select * from TS_Resource where f_name like '%{0}%'", keyword);
-                DataTable dt = m_dbOPerate.ReturnDataTable(sqlStr);
+                DataTable dt = m_dbOperate.ReturnDataTable(sqlStr);
                 ResultItemViewModel newItem;
                 foreach (DataRow row in dt.Rows)
                 {
@@ -212,7 +212,7 @@ namespace MagnetSearch
 
         public long GetResourceCount()
         {
-            object ret = m_dbOPerate.ExecuteSingleValue("select count(F_RecordID) from TS_Resource");
+            object ret = m_dbOperate.ExecuteSingleValue("select count(F_RecordID) from TS_Resource");
             return Convert.ToInt64(ret);
         }
 
@@ -261,12 +261,12 @@ namespace MagnetSearch
             {
                 sqlList.Add(CreateInsertSql(resultItem));
             }
-            m_dbOPerate.ExecuteSqlTran(sqlList);                //在事务中进行
+            m_dbOperate.ExecuteSqlTran(sqlList);                //在事务中进行
         }
 
         private string GetDBVersion()
         {
-            object ret = m_dbOPerate.ExecuteSingleValue("select F_DBVersion from TC_Version");
+            object ret = m_dbOperate.ExecuteSingleValue("select F_DBVersion from TC_Version");
             return (string)ret;
         }
     }

@@ -153,11 +153,11 @@ namespace MagnetSearch
             }
         }
 
-        private bool FoundSameEngineParam(int enginID, string keyword, int startPage)
+        private bool FoundSameEngineParam(int engineID, string keyword, int startPage)
         {
             foreach (var tmpWorker in m_workerList)
             {
-                if (tmpWorker.WorkEngine.EngineTypeID == enginID && tmpWorker.Keyword == keyword && tmpWorker.StartPage == startPage)
+                if (tmpWorker.WorkEngine.EngineTypeID == engineID && tmpWorker.Keyword == keyword && tmpWorker.StartPage == startPage)
                 {
                     return true;
                 }
@@ -172,7 +172,7 @@ namespace MagnetSearch
                 Keyword = keyword,
                 StartPage = startPage,
                 EndPage = endPage,
-                WokerItemGUID = System.Guid.NewGuid().ToString(),
+                WorkerItemGUID = System.Guid.NewGuid().ToString(),
                 WorkEngine = MagnetEngine.EngineManager.Instance.CreateEngine(engineID)
             };
             return engineItem;
@@ -243,8 +243,8 @@ namespace MagnetSearch
             var strEndPage = this.tbEndPage.Text.Trim();
             var startPage = Convert.ToInt32(strStartPage);
             var endPage = Convert.ToInt32(strEndPage);
-            var enginID = (int)this.cmbEngines.SelectedValue;
-            if (FoundSameEngineParam(enginID, keyword, startPage))
+            var engineID = (int)this.cmbEngines.SelectedValue;
+            if (FoundSameEngineParam(engineID, keyword, startPage))
             {
                 if (MessageBoxResult.Cancel == MessageBox.Show("已经添加了有相同参数的引擎，您将会搜索到相同内容，确定要添加吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
                 {
@@ -252,7 +252,7 @@ namespace MagnetSearch
                 }
             }
             //没有相同的引擎，就在下载队列中添加一个下载引擎
-            var engineItem = CreateWorkerItem(enginID, keyword, startPage, endPage);
+            var engineItem = CreateWorkerItem(engineID, keyword, startPage, endPage);
             engineItem.OnDeleteEvent += new Action<string>(ei_OnDeleteEvent);
             engineItem.OnRecvAnalyzeResult += new Action<MagnetEngine.AnalyzeResult>(ei_OnRecvAnalyzeResult);
             //设置引擎在队列中的次序
@@ -326,7 +326,7 @@ namespace MagnetSearch
             //引擎删除自己在队列里面的那一个
             for (int i = 0; i < m_workerList.Count; i++)
             {
-                if (guid == m_workerList[i].WokerItemGUID)
+                if (guid == m_workerList[i].WorkerItemGUID)
                 {
                     m_workerList.RemoveAt(i);
                     break;
@@ -513,15 +513,15 @@ namespace MagnetSearch
                 return;
             }
 
-            Dictionary<string, string> selIems = new Dictionary<string, string>();
+            Dictionary<string, string> selItems = new Dictionary<string, string>();
             foreach (ResultItemViewModel item in this.dgResults.SelectedItems)
             {
-                selIems.Add(item.GUID, item.GUID);
+                selItems.Add(item.GUID, item.GUID);
             }
 
             for (int i = m_resultList.Count - 1; i >= 0; i--)
             {
-                if (selIems.ContainsKey(m_resultList[i].GUID))
+                if (selItems.ContainsKey(m_resultList[i].GUID))
                 {
                     m_resultDict.Remove(m_resultList[i].ResultContent);
                     m_resultList.RemoveAt(i);
@@ -1032,9 +1032,9 @@ namespace MagnetSearch
                 var strEndPage = this.tbEndPage.Text.Trim();
                 var startPage = Convert.ToInt32(strStartPage);
                 var endPage = Convert.ToInt32(strEndPage);
-                var enginID = item.EngineID;
+                var engineID = item.EngineID;
 
-                var engineItem = CreateWorkerItem(enginID, keyword, startPage, endPage);
+                var engineItem = CreateWorkerItem(engineID, keyword, startPage, endPage);
                 engineItem.OnDeleteEvent += new Action<string>(ei_OnDeleteEvent);
                 engineItem.OnRecvAnalyzeResult += new Action<MagnetEngine.AnalyzeResult>(ei_OnRecvAnalyzeResult);
                 //设置引擎在队列中的次序

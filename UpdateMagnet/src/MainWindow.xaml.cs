@@ -177,12 +177,12 @@ namespace UpdateMagnet
                 if (packageHeader != 0x00000102)
                     throw new InvalidDataException();
                 int n = br.ReadInt32();
-                byte[] tempFileData = null;
+                byte[] programFileData = null;
                 byte[] engineFileData = null;
                 if (n == 0 || n == 1)
                 {
                     int l = br.ReadInt32();
-                    tempFileData = br.ReadBytes(l);
+                    programFileData = br.ReadBytes(l);
                 }
                 if (n == 0 || n == 2)
                 {
@@ -199,14 +199,14 @@ namespace UpdateMagnet
                     }
                 }
                 string rootDir = AppDomain.CurrentDomain.BaseDirectory;
-                string tempFilePath = System.IO.Path.Combine(rootDir, "MagnetSearch.exe");
+                string programFilePath = System.IO.Path.Combine(rootDir, "MagnetSearch.exe");
                 string engineFilePath = System.IO.Path.Combine(rootDir, "MagnetEngine.dll");
                 if (n == 0 || n == 1)
-                    File.WriteAllBytes(tempFilePath, tempFileData);
+                    File.WriteAllBytes(programFilePath, programFileData);
                 if (n == 0 || n == 2)
                     File.WriteAllBytes(engineFilePath, engineFileData);
                 LocalMsgBox("更新成功！");
-                Process.Start(tempFilePath);
+                Process.Start(programFilePath);
             }
             catch
             {
