@@ -297,7 +297,7 @@ namespace MagnetSearch
 
         private void LocalMsgBox(string message)
         {
-            System.Windows.MessageBox.Show(message, "Magnet搜索2.12", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+            System.Windows.MessageBox.Show(message, App.MSGBOX_TITLE, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
         }
 
         private void OnHandleDeleteCommand(object param)

@@ -180,7 +180,7 @@ namespace MagnetSearch
 
         private void LocalMsgBox(string message)
         {
-            MessageBox.Show(message, "Magnet搜索2.12", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show(message, App.MSGBOX_TITLE, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         private bool SearchParamsCheck()
@@ -246,7 +246,7 @@ namespace MagnetSearch
             var engineID = (int)this.cmbEngines.SelectedValue;
             if (FoundSameEngineParam(engineID, keyword, startPage))
             {
-                if (MessageBoxResult.Cancel == MessageBox.Show("已经添加了有相同参数的引擎，您将会搜索到相同内容，确定要添加吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
+                if (MessageBoxResult.Cancel == MessageBox.Show("已经添加了有相同参数的引擎，您将会搜索到相同内容，确定要添加吗？", App.MSGBOX_TITLE, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
                 {
                     return;
                 }
@@ -662,7 +662,7 @@ namespace MagnetSearch
                 return;
             }
 
-            if (MessageBoxResult.Cancel == MessageBox.Show("您确认要清空所有记录吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
+            if (MessageBoxResult.Cancel == MessageBox.Show("您确认要清空所有记录吗？", App.MSGBOX_TITLE, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
             {
                 return;
             }
@@ -757,7 +757,7 @@ namespace MagnetSearch
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            if (MessageBoxResult.Cancel == MessageBox.Show("您确定要退出吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
+            if (MessageBoxResult.Cancel == MessageBox.Show("您确定要退出吗？", App.MSGBOX_TITLE, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
             {
                 e.Cancel = true;
                 return;
@@ -817,7 +817,7 @@ namespace MagnetSearch
             try
             {
                 WebClient wc = new WebClient();
-                var strRes = wc.DownloadString(string.Format("http://203.0.113.10:8080/MagnetSearch.php?CMD=CHECK_VERSION&CurVersion={0}", "2.12"));
+                var strRes = wc.DownloadString(string.Format("http://203.0.113.10:8080/MagnetSearch.php?CMD=CHECK_VERSION&CurVersion={0}", App.APP_VERSION));
                 var temps = strRes.Split(new char[] { '|' });
                 disp.BeginInvoke(new Action<string, string>(SuccessInvoke), new object[] { temps[0], temps.Length<=1? null : temps[1] });
             }
@@ -840,7 +840,7 @@ namespace MagnetSearch
             }
             else if (strRes == "0") //强制更新
             {
-                if (MessageBoxResult.Yes == MessageBox.Show("您现在的版本已无法使用，是否立即更新？", "Magnet搜索2.12", MessageBoxButton.YesNo, MessageBoxImage.Question))
+                if (MessageBoxResult.Yes == MessageBox.Show("您现在的版本已无法使用，是否立即更新？", App.MSGBOX_TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question))
                 {
                     bUpdate = true;
                 }
@@ -852,7 +852,7 @@ namespace MagnetSearch
             }
             else if (strRes == "2") //提示更新
             {
-                if (MessageBoxResult.Yes == MessageBox.Show("检查到新版本！是否现在更新？", "Magnet搜索2.12", MessageBoxButton.YesNo, MessageBoxImage.Question))
+                if (MessageBoxResult.Yes == MessageBox.Show("检查到新版本！是否现在更新？", App.MSGBOX_TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question))
                 {
                     bUpdate = true;
                 }
@@ -893,13 +893,13 @@ namespace MagnetSearch
                 var downloadVer = strVers[1];
 
                 bool bMustUpdate = false;
-                if (string.Compare("2.12", serVer) < 0)
+                if (string.Compare(App.APP_VERSION, serVer) < 0)
                 {
                     bMustUpdate = true;
                 }
 
                 bool bNeedUpdate = false;
-                if (string.Compare("2.11", downloadVer) < 0)
+                if (string.Compare(MagnetEngine.EngineManager.ENGINE_VERSION, downloadVer) < 0)
                 {
                     bNeedUpdate = true;
                 }
@@ -1087,7 +1087,7 @@ namespace MagnetSearch
             {
                 if (item.IsRunning)
                 {
-                    if (MessageBoxResult.Cancel == MessageBox.Show("有引擎正在运行，确定要清空吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
+                    if (MessageBoxResult.Cancel == MessageBox.Show("有引擎正在运行，确定要清空吗？", App.MSGBOX_TITLE, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
                     {
                         return;
                     }
@@ -1137,7 +1137,7 @@ namespace MagnetSearch
 
         private void OneKeyReset_Click(object sender, RoutedEventArgs e)
         {
-            if( MessageBoxResult.Cancel == MessageBox.Show("确定要复位所有操作吗？", "Magnet搜索2.12", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
+            if( MessageBoxResult.Cancel == MessageBox.Show("确定要复位所有操作吗？", App.MSGBOX_TITLE, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation))
             {
                 return;
             }
