@@ -156,7 +156,6 @@ namespace DatabaseUtility
             // rather than failing.
             try
             {
-                object o = sdr[strFieldName];
                 // The indexer is read up to three times; the null check covers providers that
                 // return null instead of DBNull.
                 if (sdr[strFieldName] != null && !(sdr[strFieldName] is System.DBNull))
@@ -230,7 +229,6 @@ namespace DatabaseUtility
 
             if (!(sdr[strFieldName] is System.DBNull))
             {
-                object o = sdr[strFieldName];
                 // Convert.ToInt32 takes the value as is, so both 3.0 and the text "42" convert.
                 iValue = Convert.ToInt32(sdr[strFieldName]);
             }

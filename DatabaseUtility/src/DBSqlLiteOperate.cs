@@ -274,7 +274,7 @@ namespace DatabaseUtility
             {
                 for (int i = 0; i < SQLStringList.Count; i++)
                 {
-                    string strsql = SQLStringList[i].ToString();
+                    string strsql = SQLStringList[i];
                     // Statements of one character or less after trimming are skipped, so blank
                     // entries are allowed in the list.
                     if (strsql.Trim().Length > 1)

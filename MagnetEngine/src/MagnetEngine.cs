@@ -286,8 +286,7 @@ namespace MagnetEngine
         {
             try
             {
-                string strMatch = ItemRegexString;
-                Match m = Regex.Match(strHtml, strMatch);
+                Match m = Regex.Match(strHtml, ItemRegexString);
                 if (!m.Success)
                 {
                     return null;

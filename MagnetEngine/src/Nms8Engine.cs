@@ -28,8 +28,7 @@ namespace MagnetEngine
             if (m.Success)
             {
                 item = new ResultItem();
-                string temp = m.Groups[4].Value.Trim();
-                item.ResultContent = "magnet:?xt=urn:btih:" + temp;
+                item.ResultContent = "magnet:?xt=urn:btih:" + m.Groups[4].Value.Trim();
                 string name = ProcessToExtName(m.Groups[1].Value.Trim());
                 item.ResultName = ProcessToName(name);
                 item.ResultFormat = ProcessToFormat(name);
