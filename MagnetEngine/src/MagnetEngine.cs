@@ -42,7 +42,7 @@ namespace MagnetEngine
     }
 
     /// <summary>
-    /// Only Failed and Finished are set by the shown code; Succeed is never assigned here.
+    /// Only Failed and Finished are set by the engines here; Succeed is never assigned in this library.
     /// </summary>
     public enum AnalyzeResultType
     {

@@ -140,7 +140,7 @@ namespace MagnetSearch
 
                 bool bOk = false;
                 bool bPageFinished = false;
-                bool bAnanlyzeFailed = false;
+                bool bAnalyzeFailed = false;
                 AnalyzeResult analyzeRes = null;
 
                 while (true)
@@ -176,7 +176,7 @@ namespace MagnetSearch
                             bRes = m_supperDownloader.WaitForCompleted();
                             if (bRes)
                             {
-                                bAnanlyzeFailed = true;
+                                bAnalyzeFailed = true;
                                 break;
                             }
 
@@ -188,7 +188,7 @@ namespace MagnetSearch
                             tryCount--;
                         } while (tryCount > 0);
 
-                        if (bAnanlyzeFailed) //user cancelled
+                        if (bAnalyzeFailed) //user cancelled
                         {
                             break;
                         }
@@ -196,7 +196,7 @@ namespace MagnetSearch
                         if (resultList.Count == 0)
                         {
                             dispatcher.BeginInvoke(errorInvoke, "网络故障或二级引擎失效");
-                            bAnanlyzeFailed = true;
+                            bAnalyzeFailed = true;
                             break;
                         }
 
@@ -215,7 +215,7 @@ namespace MagnetSearch
                 #endregion 
 
                 #region handle result
-                if (bAnanlyzeFailed)
+                if (bAnalyzeFailed)
                 {
                     break;
                 }
